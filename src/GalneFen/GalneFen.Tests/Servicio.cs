@@ -1,3 +1,4 @@
+using Modelo;
 using System;
 using System.IO;
 using System.Net;
@@ -57,6 +58,13 @@ namespace GalneFen.Tests
                 respuesta = lector.ReadToEnd();
                 return (int)contestacion.StatusCode;
             }
+        }
+
+        public HID_Serie VerificaHID(string hwid)
+        {
+            string respuesta;
+            Xunit.Assert.Equal(200, Post("VerificaHID", "{\"HID\":\"" + hwid + "\"}", out respuesta));
+            return Leer<HID_Serie>(respuesta);
         }
 
         public static T Leer<T>(string json)

@@ -1,0 +1,50 @@
+using Stubs.SqlServer;
+using System;
+using System.Data.SqlClient;
+using System.IO;
+
+namespace GalneFen.Tests
+{
+    /// <summary>
+    /// Lo que el servicio usa fuera de sí: el sustituto de SQL Server con schema.sql y las filas de las pruebas, un servidor SMTP
+    /// y las rutas de MetodosGenerales en la carpeta de las pruebas
+    /// </summary>
+    public static class Entorno
+    {
+        private static readonly Lazy<ServidorSmtp> smtp = new Lazy<ServidorSmtp>(Iniciar);
+
+        public static ServidorSmtp Smtp
+        {
+            get { return smtp.Value; }
+        }
+
+        private static ServidorSmtp Iniciar()
+        {
+            string carpeta = Path.GetDirectoryName(typeof(Entorno).Assembly.Location);
+            int puerto = Servicio.PuertoLibre();
+            ServidorSql.Iniciar(puerto, new[] { Path.Combine(carpeta, "Datos", "schema.sql") });
+
+            MetodosGenerales.CADENA_CONEXION = "Data Source=127.0.0.1," + puerto + ";User Id=sa;Password=sa";
+            MetodosGenerales.SERVER_FOLDER_PDF_PATH = Directory.CreateDirectory(Path.Combine(carpeta, "Logs")).FullName;
+            MetodosGenerales.EMAIL_NEW_CUSTOMER_LOG_PATH = Path.Combine(carpeta, "Logs", "logNewCustomer.txt");
+            MetodosGenerales.EMAIL_PDF_TEMPLATE_PATH = Path.Combine(carpeta, "Template", "logTemplate.html");
+            MetodosGenerales.EMAIL_NEW_CUSTOMER_TEMPLATE_PATH = Path.Combine(carpeta, "Template", "templateNewUser.html");
+
+            ServidorSmtp servidor = new ServidorSmtp();
+            string smtp = "('127.0.0.1', 'usuario', 'secreto', " + servidor.Puerto + ", 0, 'respalda@ejemplo.mx', 'ELDAVAN Respalda', 1)";
+            Ejecutar("INSERT INTO ConfiguracionSMTP VALUES " + smtp + ", ('otro.ejemplo.mx', 'otro', 'otro', 25, 1, 'otro@ejemplo.mx', 'Otro', 0)");
+            Ejecutar("INSERT INTO ConfiguracionSMTP_ALICE VALUES " + smtp);
+            Ejecutar("INSERT INTO cInteresadosClientesNuevos VALUES ('ventas@ejemplo.mx', 'Ventas'), ('direccion@ejemplo.mx', 'Dirección')");
+            return servidor;
+        }
+
+        public static void Ejecutar(string sql)
+        {
+            using (SqlConnection conexion = new SqlConnection(MetodosGenerales.CADENA_CONEXION))
+            {
+                conexion.Open();
+                new SqlCommand(sql, conexion).ExecuteNonQuery();
+            }
+        }
+    }
+}
