@@ -25,8 +25,12 @@ namespace GalneFen.Tests
             ServidorSql.Iniciar(puerto, new[] { Path.Combine(carpeta, "Datos", "schema.sql") });
 
             MetodosGenerales.CADENA_CONEXION = "Data Source=127.0.0.1," + puerto + ";User Id=sa;Password=sa";
-            MetodosGenerales.SERVER_FOLDER_PDF_PATH = Directory.CreateDirectory(Path.Combine(carpeta, "Logs")).FullName;
-            MetodosGenerales.EMAIL_NEW_CUSTOMER_LOG_PATH = Path.Combine(carpeta, "Logs", "logNewCustomer.txt");
+            //los PDF y la bitácora de correos de cada corrida, en una carpeta nueva
+            string logs = Path.Combine(carpeta, "Logs");
+            if (Directory.Exists(logs))
+                Directory.Delete(logs, true);
+            MetodosGenerales.SERVER_FOLDER_PDF_PATH = Directory.CreateDirectory(logs).FullName;
+            MetodosGenerales.EMAIL_NEW_CUSTOMER_LOG_PATH = Path.Combine(logs, "logNewCustomer.txt");
             MetodosGenerales.EMAIL_PDF_TEMPLATE_PATH = Path.Combine(carpeta, "Template", "logTemplate.html");
             MetodosGenerales.EMAIL_NEW_CUSTOMER_TEMPLATE_PATH = Path.Combine(carpeta, "Template", "templateNewUser.html");
 
