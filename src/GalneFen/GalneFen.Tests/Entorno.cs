@@ -1,5 +1,4 @@
 using Stubs.SqlServer;
-using System;
 using System.Data.SqlClient;
 using System.IO;
 
@@ -11,15 +10,15 @@ namespace GalneFen.Tests
     /// </summary>
     public static class Entorno
     {
-        private static readonly Lazy<ServidorSmtp> smtp = new Lazy<ServidorSmtp>(Iniciar);
+        public static ServidorSmtp Smtp { get; private set; }
 
-        public static ServidorSmtp Smtp
+        /// <summary>
+        /// Inicia todo la primera vez que se llama
+        /// </summary>
+        public static void Preparar()
         {
-            get { return smtp.Value; }
-        }
-
-        private static ServidorSmtp Iniciar()
-        {
+            if (Smtp != null)
+                return;
             string carpeta = Path.GetDirectoryName(typeof(Entorno).Assembly.Location);
             int puerto = Servicio.PuertoLibre();
             ServidorSql.Iniciar(puerto, new[] { Path.Combine(carpeta, "Datos", "schema.sql") });
@@ -34,12 +33,11 @@ namespace GalneFen.Tests
             MetodosGenerales.EMAIL_PDF_TEMPLATE_PATH = Path.Combine(carpeta, "Template", "logTemplate.html");
             MetodosGenerales.EMAIL_NEW_CUSTOMER_TEMPLATE_PATH = Path.Combine(carpeta, "Template", "templateNewUser.html");
 
-            ServidorSmtp servidor = new ServidorSmtp();
-            string smtp = "('127.0.0.1', 'usuario', 'secreto', " + servidor.Puerto + ", 0, 'respalda@ejemplo.mx', 'ELDAVAN Respalda', 1)";
+            Smtp = new ServidorSmtp();
+            string smtp = "('127.0.0.1', 'usuario', 'secreto', " + Smtp.Puerto + ", 0, 'respalda@ejemplo.mx', 'ELDAVAN Respalda', 1)";
             Ejecutar("INSERT INTO ConfiguracionSMTP VALUES " + smtp + ", ('otro.ejemplo.mx', 'otro', 'otro', 25, 1, 'otro@ejemplo.mx', 'Otro', 0)");
             Ejecutar("INSERT INTO ConfiguracionSMTP_ALICE VALUES " + smtp);
             Ejecutar("INSERT INTO cInteresadosClientesNuevos VALUES ('ventas@ejemplo.mx', 'Ventas'), ('direccion@ejemplo.mx', 'Dirección')");
-            return servidor;
         }
 
         public static void Ejecutar(string sql)

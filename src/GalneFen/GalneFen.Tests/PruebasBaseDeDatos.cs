@@ -17,7 +17,7 @@ namespace GalneFen.Tests
         public PruebasBaseDeDatos(Servicio servicio)
         {
             this.servicio = servicio;
-            Entorno.Smtp.ToString();
+            Entorno.Preparar();
         }
 
         /// <summary>

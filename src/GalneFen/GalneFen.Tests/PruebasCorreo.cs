@@ -17,7 +17,7 @@ namespace GalneFen.Tests
         public PruebasCorreo(Servicio servicio)
         {
             this.servicio = servicio;
-            Entorno.Smtp.ToString();
+            Entorno.Preparar();
         }
 
         private static string Cliente(string rfc, string hwid)
