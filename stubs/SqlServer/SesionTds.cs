@@ -105,6 +105,7 @@ namespace Stubs.SqlServer
             {
                 if (tipo == 0x01)
                     lote = Encoding.Unicode.GetString(mensaje, p, mensaje.Length - p);
+                //cada parámetro: nombre, banderas y valor; los dos primeros, sin nombre, son @stmt y @params
                 for (p += 6; tipo == 0x03 && p < mensaje.Length; )
                 {
                     string nombre = Encoding.Unicode.GetString(mensaje, p + 1, mensaje[p] * 2);
