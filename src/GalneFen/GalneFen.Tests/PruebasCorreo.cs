@@ -75,10 +75,11 @@ namespace GalneFen.Tests
             {
                 string respuesta;
                 Assert.Equal(200, servicio.Post("EnviarBitacora", "{\"Serie\":{\"HID\":\"" + hwid + "\"},\"PDF64\":\"" + Convert.ToBase64String(pdf)
-                    + "\",\"NombreArchivoPDF\":\"" + hwid + ".pdf\",\"NombreServidorCompac\":\"SERVIDOR1\",\"FechaHoraServidorCliente\":\"\\/Date(1796920000000)\\/\","
+                    + "\",\"NombreArchivoPDF\":\"../" + hwid + ".pdf\",\"NombreServidorCompac\":\"SERVIDOR1\",\"FechaHoraServidorCliente\":\"\\/Date(1796920000000)\\/\","
                     + "\"ListadoDestinatarios\":[{\"NombreCompleto\":\"Luis\",\"Email\":\"luis-" + hwid + "@ejemplo.mx\"},{\"NombreCompleto\":\"Eva\",\"Email\":\"eva-" + hwid + "@ejemplo.mx\"}]}", out respuesta));
             }
 
+            //el PDF se guarda en SERVER_FOLDER_PDF_PATH aunque su nombre traiga carpetas
             Assert.Equal(pdf, File.ReadAllBytes(Path.Combine(MetodosGenerales.SERVER_FOLDER_PDF_PATH, "HW-VIGENTE.pdf")));
             foreach (string destinatario in new[] { "luis", "eva" })
             {

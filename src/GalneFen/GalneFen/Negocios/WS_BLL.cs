@@ -18,7 +18,7 @@ namespace GalneFen.Negocios
         public string DecodificaPDF(string base64PDF, string nombreArchivo)
         {
             byte[] bytePDF = Convert.FromBase64String(base64PDF);
-            string rutaCompleta = Path.Combine(MetodosGenerales.SERVER_FOLDER_PDF_PATH, nombreArchivo);
+            string rutaCompleta = Path.Combine(MetodosGenerales.SERVER_FOLDER_PDF_PATH, Path.GetFileName(nombreArchivo));
 
             File.WriteAllBytes(rutaCompleta, bytePDF);
 
