@@ -8,13 +8,13 @@ namespace GalneFen.Datos
 {
     public class ADLicencia
     {
-        private TimeZoneInfo nzTimeZone;
-        private string nzTimeZoneKey = "Central Standard Time";
+        private TimeZoneInfo zonaHorariaCentral;
+        private string claveZonaHorariaCentral = "Central Standard Time";
 
         public ADLicencia()
         {
             //Para servidor
-            nzTimeZone = TimeZoneInfo.FindSystemTimeZoneById(nzTimeZoneKey);
+            zonaHorariaCentral = TimeZoneInfo.FindSystemTimeZoneById(claveZonaHorariaCentral);
         }
 
         public List<Estado> GetEstados()
@@ -69,13 +69,13 @@ namespace GalneFen.Datos
 
                             HID_Serie HID_Serie = new HID_Serie
                             {
-                                FechaFinal = reader["FechaFin"] != DBNull.Value ?   TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(reader["FechaFin"]), nzTimeZone) : (DateTime?)null,
-                                FechaInicio =  TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(reader["FechaInicio"]), nzTimeZone),
+                                FechaFinal = reader["FechaFin"] != DBNull.Value ?   TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(reader["FechaFin"]), zonaHorariaCentral) : (DateTime?)null,
+                                FechaInicio =  TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(reader["FechaInicio"]), zonaHorariaCentral),
                                 HID = reader["HWID"].ToString(),
                                 RFC = reader["RFC"].ToString(),
                                 Serie = reader["Serie"].ToString(),
                                 TipoLicencia = Convert.ToInt32(reader["TipoLicencia"]),
-                                FechaConsulta =  TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(reader["FechaConsulta"]), nzTimeZone),
+                                FechaConsulta =  TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(reader["FechaConsulta"]), zonaHorariaCentral),
                             };
 
                             licencia = HID_Serie;
@@ -207,7 +207,7 @@ namespace GalneFen.Datos
             Licencia licencia = new Licencia
             {
                 Activa = activa,
-                FechaActivacion = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, nzTimeZone)
+                FechaActivacion = TimeZoneInfo.ConvertTimeFromUtc(DateTime.UtcNow, zonaHorariaCentral)
             };
 
 
