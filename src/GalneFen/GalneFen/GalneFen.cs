@@ -284,8 +284,7 @@ namespace GalneFen
                         throw new WebFaultException<DatosErrorWS>(error, System.Net.HttpStatusCode.InternalServerError);
                     }
 
-                    ConfiguracionSMTP configuracionSMTP = null;
-                    configuracionSMTP = Email();
+                    ConfiguracionSMTP configuracionSMTP = Email();
                
                     try
                     {

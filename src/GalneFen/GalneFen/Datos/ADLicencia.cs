@@ -67,7 +67,7 @@ namespace GalneFen.Datos
                        while (reader.Read())
                         {
 
-                            HID_Serie HID_Serie = new HID_Serie
+                            licencia = new HID_Serie
                             {
                                 FechaFinal = reader["FechaFin"] != DBNull.Value ?   TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(reader["FechaFin"]), zonaHorariaCentral) : (DateTime?)null,
                                 FechaInicio =  TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(reader["FechaInicio"]), zonaHorariaCentral),
@@ -77,8 +77,6 @@ namespace GalneFen.Datos
                                 TipoLicencia = Convert.ToInt32(reader["TipoLicencia"]),
                                 FechaConsulta =  TimeZoneInfo.ConvertTimeFromUtc(Convert.ToDateTime(reader["FechaConsulta"]), zonaHorariaCentral),
                             };
-
-                            licencia = HID_Serie;
                         }
                     }
                 }
@@ -121,16 +119,14 @@ namespace GalneFen.Datos
 
                     if (cliente.NoInt != null)
                     {
-                        int noInt = cliente.NoInt.Value;
-                        command.Parameters.AddWithValue("@NoInt", noInt);
+                        command.Parameters.AddWithValue("@NoInt", cliente.NoInt.Value);
                     }
                     else
                         command.Parameters.AddWithValue("@NoInt", DBNull.Value);
 
                     if (cliente.NoExt != null)
                     {
-                        int noExt = cliente.NoExt.Value;
-                        command.Parameters.AddWithValue("@NoExt", noExt);
+                        command.Parameters.AddWithValue("@NoExt", cliente.NoExt.Value);
                     }
                     else
                         command.Parameters.AddWithValue("@NoExt", DBNull.Value);
@@ -234,7 +230,7 @@ namespace GalneFen.Datos
                     {
                         while (reader.Read())
                         {
-                            configuracionSMTP = new global::Modelo.ConfiguracionSMTP()
+                            configuracionSMTP = new ConfiguracionSMTP()
                             {
                                 Contrasenia = reader["Contrasenia"].ToString(),
                                 DireccionDesde = reader["DireccionDesde"].ToString(),
@@ -307,7 +303,7 @@ namespace GalneFen.Datos
                     {
                         while (reader.Read())
                         {
-                            configuracionSMTP = new global::Modelo.ConfiguracionSMTP()
+                            configuracionSMTP = new ConfiguracionSMTP()
                             {
                                 Contrasenia = reader["Contrasenia"].ToString(),
                                 DireccionDesde = reader["DireccionDesde"].ToString(),
